@@ -1,0 +1,30 @@
+using log4net;
+using Newtonsoft.Json;
+using System;
+
+namespace EACmd.Pipes
+{
+    public class EnvelopeParser
+    {
+        private static readonly ILog _logger = LogManager.GetLogger("EnvelopeParser");
+
+        public Envelope GetEnvelope(string json)
+        {
+            // Test for the single message/envelope case
+            if (!string.IsNullOrEmpty(json) && json.StartsWith("{"))
+            {
+                try
+                {
+                    var envelope = JsonConvert.DeserializeObject<Envelope>(json);
+                    return envelope;
+                }
+                catch (Exception ex)
+                {
+                    _logger.Info("Could not parse envelope: " + json, ex);
+                }
+            }
+
+            return null;
+        }
+    }
+}
