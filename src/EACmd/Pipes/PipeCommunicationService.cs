@@ -141,6 +141,19 @@ namespace EACmd.Pipes
                 return;
             }
 
+            if (!OperatingSystem.IsWindows())
+            {
+                using (var reader = new StreamReader(_readStream, Encoding.UTF8, false, 1024, true))
+                {
+                    string line;
+                    while ((line = await reader.ReadLineAsync(cancellationToken)) != null)
+                    {
+                        onMessageReceived(line);
+                    }
+                }
+                return;
+            }
+
             _readStream.ReadMode = PipeTransmissionMode.Message;
 
             do

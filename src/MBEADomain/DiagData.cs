@@ -1,0 +1,6 @@
+namespace MBEADomain
+{
+    public class DiagData
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MBEADomain
+{
+    public interface IAmACommandRunResult
+    {
+        string Data { get; }
+
+        ExitCode ExitCode { get; }
+
+        string Message { get; }
+    }
+}
