@@ -155,6 +155,7 @@ namespace EACmd.Pipes
             }
 
             _readStream.ReadMode = PipeTransmissionMode.Message;
+            var decoder = Encoding.UTF8.GetDecoder();
 
             do
             {
@@ -163,7 +164,13 @@ namespace EACmd.Pipes
                 {
                     var buffer = new byte[16];
                     var read = await _readStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
-                    message.Append(Encoding.UTF8.GetString(buffer, 0, read));
+                    if (read == 0)
+                    {
+                        return;
+                    }
+
+                    var chars = new char[Encoding.UTF8.GetMaxCharCount(read)];
+                    message.Append(chars, 0, decoder.GetChars(buffer, 0, read, chars, 0));
                 } while (!_readStream.IsMessageComplete);
 
                 onMessageReceived(message.ToString());
