@@ -15,8 +15,7 @@ namespace EACmd.Pipes
             {
                 try
                 {
-                    var envelope = JsonConvert.DeserializeObject<Envelope>(json);
-                    return envelope;
+                    return JsonConvert.DeserializeObject<Envelope>(json);
                 }
                 catch (Exception ex)
                 {

@@ -124,12 +124,11 @@ namespace EACmd.Pipes
 
         private Envelope GetEnvelope(object message)
         {
-            var payload = new Envelope
+            return new Envelope
             {
                 Message = JsonConvert.SerializeObject(message),
                 TypeName = message.GetType().FullName
             };
-            return payload;
         }
 
         public async Task WaitForMessages(Action<string> onMessageReceived, CancellationToken cancellationToken)
