@@ -1,5 +1,5 @@
 // A stand-in for the agent service, which is not had here: it serves the pipes MBEA2_R and MBEA2_W,
-// one client at a time, and answers each request from its own state, as DESIGN.md describes.
+// one client at a time, and answers each request from its own state.
 using EACmd.DataContract;
 using EACmd.Pipes;
 using MBEADomain;
